@@ -1,6 +1,7 @@
 namespace LorveLin
 {
     using System.Collections.Generic;
+    using System.Text.Json.Serialization;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -24,6 +25,7 @@ namespace LorveLin
         public string Distributor_logo { get; set; }
 
         [JsonProperty("image_url")]
+        [JsonPropertyName("image_url")]
         public string Image { get; set; }
 
         [JsonProperty("has_bestshot")]
