@@ -44,8 +44,8 @@ namespace LorveLin
             // ApiUrl must end ready for a query parameter, as its default ending in "?" does.
             var models = await ImageService.GetImagesAsync<ImageModel>(Settings.Default.ApiUrl + "activation_code=" + (activationCode != null ? activationCode : Settings.Default.ActivationCode) + "&mode=last");
             // Replaces the whole camera list, so selections made before a reload are lost unless
-            // they were saved.
-            this.cameras = models.Data.OrderBy(i => i.Name).ToList();
+            // they were saved; a reply with no data list leaves nothing to choose.
+            this.cameras = (models.Data ?? new List<ImageItemModel>()).OrderBy(i => i.Name).ToList();
 
             // Customers are taken from the cameras, one per Customer_Id, in customer-name order; a
             // customer with no cameras never appears.
