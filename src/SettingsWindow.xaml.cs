@@ -42,7 +42,19 @@ namespace LorveLin
 
             // Loads with the typed code when one is passed, otherwise the saved one; the saved
             // ApiUrl must end ready for a query parameter, as its default ending in "?" does.
-            var models = await ImageService.GetImagesAsync<ImageModel>(Settings.Default.ApiUrl + "activation_code=" + (activationCode != null ? activationCode : Settings.Default.ActivationCode) + "&mode=last");
+            ImageModel models;
+            try
+            {
+                models = await ImageService.GetImagesAsync<ImageModel>(Settings.Default.ApiUrl + "activation_code=" + (activationCode != null ? activationCode : Settings.Default.ActivationCode) + "&mode=last");
+            }
+            catch (Exception ex)
+            {
+                // A wrong code or an unreachable service is shown and leaves empty lists, instead of
+                // escaping the async Loaded and LostFocus handlers and ending the application.
+                MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                models = new ImageModel();
+            }
+
             // Replaces the whole camera list, so selections made before a reload are lost unless
             // they were saved; a reply with no data list leaves nothing to choose.
             this.cameras = (models.Data ?? new List<ImageItemModel>()).OrderBy(i => i.Name).ToList();
