@@ -764,7 +764,7 @@ namespace LorveLin
                 {
                     await Task.Delay(imageDurationInMiliseconds);
 
-                    await LoadNextImage();
+                    LoadNextImage();
 
                     canvas.Background = System.Windows.Media.Brushes.DarkGray;
                 }
@@ -774,7 +774,7 @@ namespace LorveLin
                 // if image doesn't exist
                 await Task.Delay(5000);
 
-                await LoadNextImage();
+                LoadNextImage();
             }
         }
 
@@ -785,7 +785,11 @@ namespace LorveLin
             GC.Collect();
         }
 
-        private async Task LoadNextImage()
+        /// <summary>
+        /// Started and not awaited, so each image's call ends instead of waiting on every image
+        /// after it; an error still reaches the dispatcher as before.
+        /// </summary>
+        private async void LoadNextImage()
         {
             currentImageIndex = (currentImageIndex + 1) % images.Count;
 
@@ -858,7 +862,7 @@ namespace LorveLin
             }
         }
 
-        private async void MoveImage(object sender, EventArgs e)
+        private void MoveImage(object sender, EventArgs e)
         {
             if (images == null || images.Count == 0)
                 return;
@@ -869,7 +873,7 @@ namespace LorveLin
 
             if (imageX >= ((imageDurationInMiliseconds / animationDuration) * 0.6) || imageX >= imageWidth - screenWidth)
             {
-                await LoadNextImage();
+                LoadNextImage();
 
                 imageX = 0;
             }
