@@ -377,7 +377,7 @@ namespace LorveLin
 
                 canvas.Children.Add(currentImage);
                 Canvas.SetLeft(currentImage, 0);
-                Canvas.SetTop(currentImage, -minY);
+                Canvas.SetTop(currentImage, 0);
 
                 if (!string.IsNullOrEmpty(imageItem.Live_Ticker))
                 {
