@@ -139,7 +139,7 @@ namespace LorveLin
             {
                 e.Handled = true;
 
-                Process.Start(Application.ResourceAssembly.Location);
+                Process.Start(Environment.ProcessPath, Environment.GetCommandLineArgs().Skip(1));
                 Application.Current.Shutdown();
             }
         }
