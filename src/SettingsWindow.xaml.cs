@@ -269,13 +269,13 @@ namespace LorveLin
         }
 
         /// <summary>
-        /// A camera counts as chosen only while it is checked and a checked customer has its
-        /// Customer_Id, or has Id 0.
+        /// A camera counts as chosen only while it is checked and no customer is checked (all are
+        /// shown), or a checked customer has its Customer_Id, or has Id 0.
         /// </summary>
         private void UpdateCamerasComboBoxText()
         {
             var selectedCameras = this.cameras
-                .Where(o => o.IsSelected && this.customers.Any(c => c.IsSelected && (c.Id == 0 || c.Id == o.Customer_Id)))
+                .Where(o => o.IsSelected && (!this.customers.Any(c => c.IsSelected) || this.customers.Any(c => c.IsSelected && (c.Id == 0 || c.Id == o.Customer_Id))))
                 .Select(o => o.FullName).ToList();
 
             // Aktualizacja tekstu w ComboBox kamer
