@@ -236,13 +236,14 @@ namespace LorveLin
 
         /// <summary>
         /// Handles both checking and unchecking; cameras whose customer is no longer checked are
-        /// unchecked so hidden cameras are not saved.
+        /// unchecked so hidden cameras are not saved. With no customer checked all cameras are
+        /// shown, and none is unchecked.
         /// </summary>
         private void CheckBoxCustomers_Checked(object sender, RoutedEventArgs e)
         {
             foreach (var camera in this.cameras)
             {
-                if (!this.customers.Any(o => o.IsSelected && camera.Customer_Id == o.Id))
+                if (this.customers.Any(o => o.IsSelected) && !this.customers.Any(o => o.IsSelected && camera.Customer_Id == o.Id))
                 {
                     camera.IsSelected = false;
                 }
