@@ -122,9 +122,9 @@ namespace LorveLin
             var tb = sender as TextBox;
 
             int nr;
-            // Checks the text as it would look with the new character at the caret, e.g. "6" typed
-            // before "5" gives "65", which is rejected.
-            if (int.TryParse(tb.Text.Insert(tb.SelectionStart, e.Text), out nr))
+            // Checks the text as it would look with the new character at the caret in place of any
+            // selected text, e.g. "6" typed before "5" gives "65", which is rejected.
+            if (int.TryParse(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text), out nr))
             {
                 if (nr > 60)
                 {
