@@ -148,13 +148,14 @@ namespace LorveLin
                     return;
                 }
 
+                var tb = sender as TextBox;
+
                 int nr;
-                if (int.TryParse(text, out nr))
+                // Checks the whole text as it would look after the paste; digits too many for an int
+                // are over 60 too.
+                if (!int.TryParse(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, text), out nr) || nr > 60)
                 {
-                    if (nr > 60)
-                    {
-                        e.CancelCommand();
-                    }
+                    e.CancelCommand();
                 }
             }
             else
