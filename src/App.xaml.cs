@@ -801,7 +801,7 @@ namespace LorveLin
             try
             {
                 using var cts = new CancellationTokenSource(timeoutMilliseconds);
-                var response = await HttpHelper.GetAsync(url, cts.Token);
+                using var response = await HttpHelper.GetAsync(url, cts.Token);
                 response.EnsureSuccessStatusCode();
 
                 BitmapImage bitmap;
