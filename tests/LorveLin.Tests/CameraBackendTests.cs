@@ -98,6 +98,9 @@ namespace LorveLin.Tests
 
             Assert.Equal(images.Select(i => i.Image), cached.Select(i => i.Image));
             Assert.EndsWith("/images/gate.png", cached[0].Image);
+
+            // Before any list was fetched, the cache holds the setting's default: no cameras.
+            Assert.Empty(JsonSerializer.Deserialize<List<ImageItemModel>>(new LorveLin.Properties.Settings().Images));
         }
 
         [Fact]
