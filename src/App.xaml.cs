@@ -95,7 +95,9 @@ namespace LorveLin
 
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 
-            imageDurationInMiliseconds = Convert.ToInt32(Settings.Default.ImageDurationInSeconds) * 1000;
+            // Save may store an empty duration, which would throw here on every start, the settings
+            // dialog's too; the setting's default of 10 seconds holds then.
+            imageDurationInMiliseconds = (int.TryParse(Settings.Default.ImageDurationInSeconds, out var seconds) ? seconds : 10) * 1000;
 
             selectedCameraIds = Settings.Default.SelectedCameraIds.Split(";").ToList().Where(i => !string.IsNullOrEmpty(i)).Select(i => Convert.ToInt32(i)).ToList();
             selectedCustomerIds = Settings.Default.SelectedCustomerIds.Split(";").ToList().Where(i => !string.IsNullOrEmpty(i)).Select(i => Convert.ToInt32(i)).ToList();
