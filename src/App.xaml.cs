@@ -40,8 +40,8 @@ namespace LorveLin
         private TranslateTransform imageTranslateTransform;
         private DispatcherTimer animationTimer;
 
-        private int animationDuration = 20;
-        private int imageDurationInMiliseconds;
+        private int animationIntervalInMilliseconds = 20;
+        private int imageDurationInMilliseconds;
 
         private double imageX;
         private double screenWidth;
@@ -54,7 +54,7 @@ namespace LorveLin
         private string currentImageName = "Camera name";
         private List<ImageItemModel> images;
         private int currentImageIndex = 0;
-        private string lastErrorMesage = string.Empty;
+        private string lastErrorMessage = string.Empty;
         private System.Windows.Controls.Image currentImage;
 
         private int maxLogoWidth = 400;
@@ -97,7 +97,7 @@ namespace LorveLin
 
             // Save may store an empty duration, which would throw here on every start, the settings
             // dialog's too; the setting's default of 10 seconds holds then.
-            imageDurationInMiliseconds = (int.TryParse(Settings.Default.ImageDurationInSeconds, out var seconds) ? seconds : 10) * 1000;
+            imageDurationInMilliseconds = (int.TryParse(Settings.Default.ImageDurationInSeconds, out var seconds) ? seconds : 10) * 1000;
 
             selectedCameraIds = Settings.Default.SelectedCameraIds.Split(";").ToList().Where(i => !string.IsNullOrEmpty(i)).Select(i => Convert.ToInt32(i)).ToList();
             selectedCustomerIds = Settings.Default.SelectedCustomerIds.Split(";").ToList().Where(i => !string.IsNullOrEmpty(i)).Select(i => Convert.ToInt32(i)).ToList();
@@ -149,12 +149,12 @@ namespace LorveLin
         private async void Application_Startup(object sender, StartupEventArgs e)
         {
             // Define a user data folder that your app owns:
-            var udf = System.IO.Path.Combine(
+            var userDataFolder = System.IO.Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "LorveLin", "WebView2");
-            Directory.CreateDirectory(udf);
+            Directory.CreateDirectory(userDataFolder);
 
-            cwv2Env = await CoreWebView2Environment.CreateAsync(null, udf);
+            cwv2Env = await CoreWebView2Environment.CreateAsync(null, userDataFolder);
         }
 
         private async Task DisplayImageAcrossAllScreens(ImageItemModel imageItem)
@@ -387,7 +387,7 @@ namespace LorveLin
                     var liveTickerContent = imageItem.Live_Ticker.Replace("p>", "span>").Replace("<p ", "<span ").Replace("div>", "span>").Replace("<div ", "<span ");
 
                     var liveTickerCount = Screen.AllScreens.Count() * 50;
-                    int tourationInSeconds = (int)Math.Floor((screenWidth / Screen.AllScreens.Count()) / 2d / 0.5);
+                    int tickerDurationInSeconds = (int)Math.Floor((screenWidth / Screen.AllScreens.Count()) / 2d / 0.5);
 
                     var liveTickerFullContent = @"<style>
                             a {
@@ -473,7 +473,7 @@ namespace LorveLin
                               opacity: 0.5;
                             }</style>";
 
-                    liveTickerFullContent += $"<div class='ticker' style='position: relative; width: 100vw; overflow: hidden; white-space: nowrap; font-weight: bold'><span class='content' style='display: inline-block; white-space: nowrap; animation: live-ticker-rtl {tourationInSeconds}s linear infinite;'>";
+                    liveTickerFullContent += $"<div class='ticker' style='position: relative; width: 100vw; overflow: hidden; white-space: nowrap; font-weight: bold'><span class='content' style='display: inline-block; white-space: nowrap; animation: live-ticker-rtl {tickerDurationInSeconds}s linear infinite;'>";
 
                     for (int i = 1; i < liveTickerCount; i++)
                     {
@@ -764,7 +764,7 @@ namespace LorveLin
 
                 if (imageWidth <= screenWidth)
                 {
-                    await Task.Delay(imageDurationInMiliseconds);
+                    await Task.Delay(imageDurationInMilliseconds);
 
                     LoadNextImage();
 
@@ -821,12 +821,12 @@ namespace LorveLin
             }
             catch (TaskCanceledException)
             {
-                lastErrorMesage = $"Timeout - image hasn't been downloaded successfully.";
+                lastErrorMessage = $"Timeout - image hasn't been downloaded successfully.";
                 return null;
             }
             catch (Exception ex)
             {
-                lastErrorMesage = ex.Message + (ex.InnerException != null ? $", {ex.InnerException.Message}" : "");
+                lastErrorMessage = ex.Message + (ex.InnerException != null ? $", {ex.InnerException.Message}" : "");
                 return null;
             }
         }
@@ -852,7 +852,7 @@ namespace LorveLin
             if (animationTimer == null)
             {
                 animationTimer = new DispatcherTimer();
-                animationTimer.Interval = TimeSpan.FromMilliseconds(animationDuration);
+                animationTimer.Interval = TimeSpan.FromMilliseconds(animationIntervalInMilliseconds);
                 animationTimer.Tick += MoveImage;
             }
 
@@ -873,7 +873,7 @@ namespace LorveLin
 
             imageX += 1;
 
-            if (imageX >= ((imageDurationInMiliseconds / animationDuration) * 0.6) || imageX >= imageWidth - screenWidth)
+            if (imageX >= ((imageDurationInMilliseconds / animationIntervalInMilliseconds) * 0.6) || imageX >= imageWidth - screenWidth)
             {
                 LoadNextImage();
 

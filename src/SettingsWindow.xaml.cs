@@ -219,19 +219,19 @@ namespace LorveLin
         {
             var selectedCustomers = this.customers.Where(o => o.IsSelected).Select(i => i.Id).ToList(); // pobieranie zaznaczonych klientów (do tego tylko te, które są zaznaczone mają kamery przypisywane w comboboxie)
 
-            var camerList = new List<ImageItemModel>();
+            var cameraList = new List<ImageItemModel>();
 
             if (selectedCustomers.Count > 0)
             {
-                camerList.AddRange(this.cameras.Where(c => this.customers.Any(i => i.IsSelected && i.Id == c.Customer_Id))
+                cameraList.AddRange(this.cameras.Where(c => this.customers.Any(i => i.IsSelected && i.Id == c.Customer_Id))
                                                .OrderBy(i => i.Name));
             }
             else
             {
-                camerList.AddRange(this.cameras);
+                cameraList.AddRange(this.cameras);
             }
 
-            this.CameraComboBox.ItemsSource = camerList.OrderBy(i => i.FullName).ToList();
+            this.CameraComboBox.ItemsSource = cameraList.OrderBy(i => i.FullName).ToList();
             this.CameraComboBox.SelectedIndex = 0;
         }
 
