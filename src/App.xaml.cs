@@ -77,7 +77,7 @@ namespace LorveLin
         private WriteableBitmap customerBitmap;
         private WriteableBitmap topRightSponsorBitmap;
         private WriteableBitmap bottomLeftSponsorBitmap;
-        private WriteableBitmap bottomRightSponsorBitmap;
+        private WriteableBitmap bottomCenterSponsorBitmap;
         private DoubleAnimation fadeInImage;
         private DoubleAnimation fadeInPreImage;
         private List<WebView2> webViews = new List<WebView2>();
@@ -313,14 +313,14 @@ namespace LorveLin
                     bottomLeftSponsorBitmap = null;
                 }
 
-                var sponsorLogoBottomRight = imageItem.Logos.OrderBy(_ => random.Next()).FirstOrDefault(x => x.Position == "below")?.Url;
-                if (sponsorLogoBottomRight != null)
+                var sponsorLogoBottomCenter = imageItem.Logos.OrderBy(_ => random.Next()).FirstOrDefault(x => x.Position == "below")?.Url;
+                if (sponsorLogoBottomCenter != null)
                 {
-                    bottomRightSponsorBitmap = await GetImageBitmapByUrlAsync(sponsorLogoBottomRight);
+                    bottomCenterSponsorBitmap = await GetImageBitmapByUrlAsync(sponsorLogoBottomCenter);
                 }
                 else
                 {
-                    bottomRightSponsorBitmap = null;
+                    bottomCenterSponsorBitmap = null;
                 }
             }
 
@@ -543,11 +543,11 @@ namespace LorveLin
                     // Calculate position relative to the current screen
                     var screenOffsetX2 = (screen.Bounds.Left / dpiX) - minX;
                     double screenOffsetY2 = (screen.Bounds.Top / dpiY) - minY;
-                    Border topLeftSponsorBorder = null;
+                    Border topLeftCustomerBorder = null;
                     Border topRightSponsorBorder = null;
-                    Border bottomRightSponsorBorder = null;
+                    Border bottomCenterSponsorBorder = null;
                     Border bottomLeftSponsorBorder = null;
-                    Border bottomRightSponsorBirder = null;
+                    Border bottomRightAlvebexBorder = null;
                     var transparentCircleSize = 20;
 
                     Grid topGrid = new Grid
@@ -572,7 +572,7 @@ namespace LorveLin
 
                     if (customerBitmap != null)
                     {
-                        topLeftSponsorBorder = new Border
+                        topLeftCustomerBorder = new Border
                         {
                             Width = (customerBitmap.PixelWidth < maxLogoWidth ? customerBitmap.PixelWidth : maxLogoWidth) + (2 * transparentCircleSize),
                             Height = customerBitmap.PixelHeight < maxLogoHeight ? double.NaN : maxLogoHeight,
@@ -612,7 +612,7 @@ namespace LorveLin
 
                     if (bitmapAlvebex != null)
                     {
-                        bottomRightSponsorBirder = new Border
+                        bottomRightAlvebexBorder = new Border
                         {
                             Width = (bitmapAlvebex.PixelWidth / 2) + (2 * transparentCircleSize),
                             Height = (bitmapAlvebex.PixelHeight / 2) + (2 * transparentCircleSize),
@@ -630,19 +630,19 @@ namespace LorveLin
                         };
                     }
 
-                    if (bottomRightSponsorBitmap != null)
+                    if (bottomCenterSponsorBitmap != null)
                     {
-                        bottomRightSponsorBorder = new Border
+                        bottomCenterSponsorBorder = new Border
                         {
-                            Width = (bottomRightSponsorBitmap.PixelWidth < maxLogoWidth ? bottomRightSponsorBitmap.PixelWidth : maxLogoWidth) + (2 * transparentCircleSize),
-                            Height = bottomRightSponsorBitmap.PixelHeight < maxLogoHeight ? double.NaN : maxLogoHeight,
+                            Width = (bottomCenterSponsorBitmap.PixelWidth < maxLogoWidth ? bottomCenterSponsorBitmap.PixelWidth : maxLogoWidth) + (2 * transparentCircleSize),
+                            Height = bottomCenterSponsorBitmap.PixelHeight < maxLogoHeight ? double.NaN : maxLogoHeight,
                             CornerRadius = new CornerRadius(10),
                             Opacity = 1,
                             Child = new System.Windows.Controls.Image
                             {
-                                Source = bottomRightSponsorBitmap,
-                                Width = bottomRightSponsorBitmap.PixelWidth < maxLogoWidth ? bottomRightSponsorBitmap.PixelWidth : maxLogoWidth,
-                                Height = bottomRightSponsorBitmap.PixelHeight < maxLogoHeight ? double.NaN : maxLogoHeight,
+                                Source = bottomCenterSponsorBitmap,
+                                Width = bottomCenterSponsorBitmap.PixelWidth < maxLogoWidth ? bottomCenterSponsorBitmap.PixelWidth : maxLogoWidth,
+                                Height = bottomCenterSponsorBitmap.PixelHeight < maxLogoHeight ? double.NaN : maxLogoHeight,
                                 Stretch = System.Windows.Media.Stretch.Uniform,
                             },
                             HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
@@ -676,10 +676,10 @@ namespace LorveLin
                     borderContainer.Children.Add(statusCircle);
                     borderContainer.Children.Add(textBlock);
 
-                    if (topLeftSponsorBorder != null)
+                    if (topLeftCustomerBorder != null)
                     {
-                        Grid.SetColumn(topLeftSponsorBorder, 0);
-                        topGrid.Children.Add(topLeftSponsorBorder);
+                        Grid.SetColumn(topLeftCustomerBorder, 0);
+                        topGrid.Children.Add(topLeftCustomerBorder);
                     }
 
                     Grid.SetColumn(borderContainer, 1);
@@ -697,16 +697,16 @@ namespace LorveLin
                         bottomGrid.Children.Add(bottomLeftSponsorBorder);
                     }
 
-                    if (bottomRightSponsorBorder != null)
+                    if (bottomCenterSponsorBorder != null)
                     {
-                        Grid.SetColumn(bottomRightSponsorBorder, 1);
-                        bottomGrid.Children.Add(bottomRightSponsorBorder);
+                        Grid.SetColumn(bottomCenterSponsorBorder, 1);
+                        bottomGrid.Children.Add(bottomCenterSponsorBorder);
                     }
 
-                    if (bottomRightSponsorBirder != null)
+                    if (bottomRightAlvebexBorder != null)
                     {
-                        Grid.SetColumn(bottomRightSponsorBirder, 2);
-                        bottomGrid.Children.Add(bottomRightSponsorBirder);
+                        Grid.SetColumn(bottomRightAlvebexBorder, 2);
+                        bottomGrid.Children.Add(bottomRightAlvebexBorder);
                     }
 
                     canvas.Children.Add(topGrid);
