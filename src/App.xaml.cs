@@ -131,8 +131,7 @@ namespace LorveLin
 
         private void ShowSettings()
         {
-            var settings = new SettingsWindow();
-            settings.ShowDialog();
+            new SettingsWindow().ShowDialog();
         }
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
@@ -1077,17 +1076,14 @@ namespace LorveLin
                         (selectedCameraIds.Count == 0 || selectedCameraIds.Any(c => c == i.Cam_Id)))
                     .OrderBy(_ => random.Next()).ToList();
 
-                var jsonArrayString = JsonSerializer.Serialize(images);
-
-                Settings.Default.Images = jsonArrayString;
+                Settings.Default.Images = JsonSerializer.Serialize(images);
                 Settings.Default.Save();
 
                 return images;
             }
             catch
             {
-                var images = JsonSerializer.Deserialize<List<ImageItemModel>>(Settings.Default.Images);
-                return images;
+                return JsonSerializer.Deserialize<List<ImageItemModel>>(Settings.Default.Images);
             }
         }
 

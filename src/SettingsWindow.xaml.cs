@@ -29,8 +29,7 @@ namespace LorveLin
             this.ActivationCodeTextBox.Text = Settings.Default.ActivationCode;
             this.ImageChangeDurationInSeconds.Text = Settings.Default.ImageDurationInSeconds;
 
-            var imageBi = new BitmapImage(new Uri("pack://application:,,,/alvebex_small.png", UriKind.Absolute));
-            this.LogoImage.Source = imageBi;
+            this.LogoImage.Source = new BitmapImage(new Uri("pack://application:,,,/alvebex_small.png", UriKind.Absolute));
 
             this.CameraComboBox.Text = "Select cameras (not selected = all)";
             this.CustomerComboBox.Text = "Select customers (not selected = all)";
@@ -166,8 +165,7 @@ namespace LorveLin
 
         private bool IsTextNumeric(string text)
         {
-            var reg = new Regex("^[0-9]+$"); //regex that matches allowed text
-            return reg.IsMatch(text);
+            return new Regex("^[0-9]+$").IsMatch(text); //regex that matches allowed text
         }
 
         /// <summary>
